@@ -453,8 +453,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 }
 
                 _mechUnit.Dispose();
-                // _calibUI is disposed here without a null check, unlike _robCalibUI below.
-                _calibUI.Dispose();
+                _calibUI?.Dispose();
                 _calibUI = null;
 
                 if(_robCalibUI != null)
@@ -600,8 +599,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 
         private void CloseWindow()
         {
-            // The general dialog is only asked to close, and its Closed handler disposes it. The
-            // robot calibration dialog is also disposed and cleared here.
+            // Each dialog is only asked to close, and its Closed handler disposes and clears it.
             if(_calibUI != null)
             {
                 _calibUI.CloseMe();
@@ -610,8 +608,6 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
             if(_robCalibUI != null)
             {
                 _robCalibUI.CloseMe();
-                _robCalibUI.Dispose();
-                _robCalibUI = null;
             }
         }
 
