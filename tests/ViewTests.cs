@@ -111,5 +111,126 @@ namespace DRAVEVIO.Robotics.Tps.Calibration.Tests
             Assert.Equal(new[] { 0, 1 }, _list.Items.Cast<ListViewItem>().Select(i => i.ImageIndex));
             Assert.Equal(2, _list.SmallImageList.Images.Count);
         }
+
+        [Fact]
+        public void RefreshShowsChangedStatusInListAndRobotDialogUntilDeactivated()
+        {
+            Open(Normal + Units);
+            Control dialog = OpenUnit(0);
+
+            Write(Normal + Units.Replace("RobCalib, Calibrated", "RobCalib, RevCounterNotUpdated"));
+            Assert.True(WaitFor(() => Rows(_list)[0] == "ROB_1: Rev. counter not updated", 7000));
+            Assert.Equal("ROB_1: Rev. counter not updated", Rows(dialog)[0]);
+            Assert.Equal(new[] { 0, 1 }, _list.Items.Cast<ListViewItem>().Select(i => i.ImageIndex));
+
+            _view.Deactivate();
+            Write(Normal + Units);
+            WaitFor(() => false, 5500);
+            Assert.Equal("ROB_1: Rev. counter not updated", Rows(_list)[0]);
+        }
+
+        [Fact]
+        public void OpenUnitShowsDialogOfItsCalibrationWindowType()
+        {
+            Open(Normal + Units);
+
+            Control robot = OpenUnit(0);
+            Assert.IsType<TpsCtrlMechUnitRobCal>(robot);
+            Assert.Equal(new[] { "ROB_1: Calibrated", "Axis 1: Calibrated", "Axis 2: Not calibrated" }, Rows(robot));
+            CloseWithButton(robot);
+
+            Control general = OpenUnit(1);
+            Assert.IsType<TpsCtrlMechUnitCalib>(general);
+            Assert.Equal(new[] { "STN_1: Not calibrated" }, Rows(general));
+        }
+
+        [Fact]
+        public void CloseDialogRereadsStatusesAndClearsSelectionWithoutError()
+        {
+            Open(Normal + Units);
+            Control dialog = OpenUnit(0);
+            Write(Normal + Units.Replace("Standard, NotCalibrated", "Standard, Calibrated"));
+
+            CloseWithButton(dialog);
+
+            Assert.Equal(new[] { "ROB_1: Calibrated", "STN_1: Calibrated" }, Rows(_list));
+            Assert.Empty(_list.SelectedItems);
+            Assert.True(dialog.IsDisposed);
+            Assert.DoesNotContain(dialog, _view.Controls.Cast<Control>());
+            Assert.Equal("", _console.ToString());
+        }
+
+        [Theory]
+        [InlineData("OperatingMode = Auto\nState = MotorsOn\nGrants = AxisCalibration\n", "Automatic mode")]
+        [InlineData("OperatingMode = ManualFullSpeed\nState = MotorsOn\nGrants = MechanicalUnitCalibration\n", "Manual full speed")]
+        [InlineData("OperatingMode = Auto\nState = SystemFailure\nGrants = AxisCalibration\n", "System failure")]
+        [InlineData("OperatingMode = ManualReducedSpeed\nState = MotorsOn\nGrants =\n", "Access denied")]
+        public void RefusalShowsItsOwnMessage(string controller, string caption)
+        {
+            Open(controller + Units);
+
+            Assert.Null(OpenUnit(0));
+            Assert.True(MessageShown(caption));
+        }
+
+        [Fact]
+        public void ControllerChangeClosesOpenDialogAndManualModeAllowsAgain()
+        {
+            Open(Normal + Units);
+            Control dialog = OpenUnit(0);
+
+            Write(Normal.Replace("ManualReducedSpeed", "Auto") + Units);
+            Assert.True(WaitFor(() => dialog.IsDisposed, 3000));
+            Write(Normal + Units);
+            WaitFor(() => false, 1500);
+            dialog = OpenUnit(1);
+            Assert.NotNull(dialog);
+
+            Write(Normal.Replace("MotorsOn", "SystemFailure") + Units);
+            Assert.True(WaitFor(() => dialog.IsDisposed, 3000));
+            Assert.Equal("", _console.ToString());
+        }
+
+        [Fact]
+        public void SystemFailureAtInstallStaysAfterReturnToManual()
+        {
+            Open(Normal.Replace("ManualReducedSpeed", "Auto").Replace("MotorsOn", "SystemFailure") + Units);
+
+            Write(Normal.Replace("MotorsOn", "SystemFailure") + Units);
+            WaitFor(() => false, 1500);
+
+            Assert.Null(OpenUnit(0));
+            Assert.True(MessageShown("System failure"));
+        }
+
+        [Theory]
+        [InlineData("MechanicalUnitCalibration", true)]
+        [InlineData("MechanicalUnitCalibration, AxisCalibration", false)]
+        public void AccessSettingsChangeEnablesListOnlyWithoutAxisGrant(string grants, bool enabled)
+        {
+            Open(Normal.Replace("MechanicalUnitCalibration, AxisCalibration", grants) + Units);
+            _list.Enabled = false;
+            _list.Visible = false;
+
+            TafReflector.Publish(this, new TafReflectionMessage("XML_FILE_CHANGED"));
+
+            Assert.Equal(enabled, _list.Enabled && _list.Visible);
+        }
+
+        [Fact]
+        public void EndReleasesTimerControllerAndUnit()
+        {
+            Open(Normal + Units);
+            OpenUnit(0);
+
+            _window.Close();
+
+            Assert.True(_view.IsDisposed);
+            foreach(string field in new[] { "_timer", "_dclController", "_mechUnit" })
+            {
+                Assert.Null(typeof(TpsViewCalibration).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_view));
+            }
+            Assert.Equal("", _console.ToString());
+        }
     }
 }
