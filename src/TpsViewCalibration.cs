@@ -558,14 +558,20 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
             {
                 if(mode.OperatingMode == OperatingModeType.Auto)
                 {
-                    _internalState = InternalState.Auto;
+                    if(_internalState != InternalState.SystemFailure)
+                    {
+                        _internalState = InternalState.Auto;
+                    }
                     Invoke(new EventHandler(inAuto), new Object[] {null, null});
                 }
                 else
                 {
                     if(mode.OperatingMode == OperatingModeType.ManualFullSpeed)
                     {
-                        _internalState = InternalState.ManualFullSpeed;
+                        if(_internalState != InternalState.SystemFailure)
+                        {
+                            _internalState = InternalState.ManualFullSpeed;
+                        }
                         Invoke(new EventHandler(inManualFullSpeed), new Object[] {null, null});
                     }
                     else

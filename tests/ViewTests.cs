@@ -188,6 +188,14 @@ namespace DRAVEVIO.Robotics.Tps.Calibration.Tests
 
             Write(Normal.Replace("MotorsOn", "SystemFailure") + Units);
             Assert.True(WaitFor(() => dialog.IsDisposed, 3000));
+
+            // Auto and back to manual do not clear the system failure.
+            Write(Normal.Replace("ManualReducedSpeed", "Auto").Replace("MotorsOn", "SystemFailure") + Units);
+            WaitFor(() => false, 1500);
+            Write(Normal.Replace("MotorsOn", "SystemFailure") + Units);
+            WaitFor(() => false, 1500);
+            Assert.Null(OpenUnit(0));
+            Assert.True(MessageShown("System failure"));
             Assert.Equal("", _console.ToString());
         }
 
