@@ -388,8 +388,9 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         catch (Exception e1)
                         {
                             // A failure while opening a dialog is only logged, so the view stays
-                            // usable.
+                            // usable, and the MechUnit created for it is released.
                             DclConsole.WriteLine("[TpsViewCalibration] Exception: {0}", e1.Message);
+                            _mechUnit.Dispose();
                         }
                     }
                     else if(_internalState == InternalState.Auto)
