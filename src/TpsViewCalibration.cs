@@ -334,7 +334,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 }
 
                 // Either grant allows calibration: unit calibration or axis calibration rights.
-                if((_grantCALIB != null) || (_grantCalibration != null))
+                if((_grantMechUnitCalibration != null) || (_grantAxisCalibration != null))
                 {
                     if(_internalState == InternalState.Normal)
                     {
@@ -518,10 +518,10 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 _dclController.OperatingModeChange += new OperatingModeChangeHandler(_dclController_OperatingModeChange);
 
                 // A null grant means the right is missing. Rights are read once at install time.
-                _grantCALIB = _dclController.CheckUASRights(UASGrant.MechanicalUnitCalibration);
+                _grantMechUnitCalibration = _dclController.CheckUASRights(UASGrant.MechanicalUnitCalibration);
                 fpSystemSetting = new TpsFPSystemSettings(string.Empty);
                 _uasViewLevel = fpSystemSetting.GetProperty("UASViewLevel", "level");
-                _grantCalibration = _dclController.CheckUASRights(UASGrant.AxisCalibration);
+                _grantAxisCalibration = _dclController.CheckUASRights(UASGrant.AxisCalibration);
 
             }
             catch (GeneralException ex)
@@ -645,8 +645,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
         {
             try
             {
-                // Grant no UAS CALIB rights
-                if(_grantCalibration == null)
+                // No axis calibration rights
+                if(_grantAxisCalibration == null)
                 {
                     // When the view is told about a change to the access settings file, the list
                     // is re-enabled only if axis calibration rights are absent. The rights
@@ -728,11 +728,11 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
         private Motion _motion = null;
         private MechUnit _mechUnit = null;
 
-        private Grant _grantCALIB = null;
+        private Grant _grantMechUnitCalibration = null;
 
         private TpsFPSystemSettings fpSystemSetting;
 
-        private Grant _grantCalibration = null;
+        private Grant _grantAxisCalibration = null;
 
       
         private TpsCtrlMechUnitRobCal _robCalibUI = null;
