@@ -44,8 +44,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 Name = "Cal";
                 _lvItemsSyncRoot = ((System.Collections.ICollection)_lvItems.Items).SyncRoot;
 
-                TimerCallback cb = new TimerCallback(TimerTick);
-                _timer = new Timer(cb, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _timer = new Timer(new TimerCallback(TimerTick), null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
                 // Subscribe to UAS changed notification
                 TafReflector.SubscribeCategory(this, new TafReflectorEventHandler(UpdateLViewOnUASChange), new string[] { "XML_FILE_CHANGED" });
@@ -223,7 +222,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
         /// Fills the list with mechanical units and their calibration status
         /// </summary>
         /// <param name="sender">Event sender</param>
-        /// <param name="e">Event arguemnt</param>
+        /// <param name="e">Event argument</param>
         /// <returns>void</returns>
         private void _getMechUnitsStatus(object sender, EventArgs e)
         {
@@ -339,14 +338,12 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                     if(_internalState == InternalState.Normal)
                     {
                         string title;
-                        Image icon;
 
                         _itemClicked = ((ListView)sender).SelectedItem;
                         // A new MechUnit is created each time a unit is opened;
                         // MechUnitCtrl_Closed disposes it.
                         _mechUnit = new MechUnit((MechUnitInfo)_itemClicked.Tag);
                         title = Text + " - " + _mechUnit.MechUnitInfo.Name;
-                        icon = Icon;
                         try
                         {
                             RobCalibrationInfo calibrationInfo = _mechUnit.RobCalibrationInfo;
@@ -363,7 +360,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                                     _robCalibUI.Icon.Dispose();
                                 }
                                 _robCalibUI.Icon = null;
-                                _robCalibUI.Icon = icon;
+                                _robCalibUI.Icon = Icon;
                                 // Closing either dialog refreshes the statuses and releases the
                                 // dialog and the MechUnit.
                                 _robCalibUI.Closed += new EventHandler(MechUnitCtrl_Closed);
@@ -379,7 +376,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                                     _calibUI.Icon.Dispose();
                                 }
                                 _calibUI.Icon = null;
-                                _calibUI.Icon = icon;
+                                _calibUI.Icon = Icon;
                                 _calibUI.Closed += new EventHandler(MechUnitCtrl_Closed);
                                 _calibUI.Init(_mechUnit);
                                 _calibUI.ShowMe(this);
